@@ -108,5 +108,17 @@ namespace libbouyerdiscover.Tests
             Assert.False(socketThread.IsAlive);
             Assert.False(findCmd.IsAlive);
         }
+
+        [Fact]
+        public void DisposeRightAfterConstructionEndsTheSearchThread()
+        {
+            // Disposed before the search thread is up, it must still stop it (findCmd back to null).
+            for (int i = 0; i < 5; i++)
+            {
+                AlbevoDiscover discover = new AlbevoDiscover();
+                discover.Dispose();
+                Assert.Null(typeof(AlbevoDiscover).GetField("findCmd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(discover));
+            }
+        }
     }
 }

@@ -186,7 +186,7 @@ namespace libbouyerdiscover.net
 
         IPEndPoint multicast = null;
 
-        AutoResetEvent startFindCmd = null;
+        AutoResetEvent startFindCmd = new AutoResetEvent(false);
         bool findCmdRunning = false;
         bool findCmdStopRequested = false;
         int findCmdTimeoutMs = -1;
@@ -480,8 +480,8 @@ namespace libbouyerdiscover.net
 
         public void Find(TimeSpan timeout)
         {
-            // A request made while a search is running, or before the search thread has created
-            // its event, is silently ignored rather than queued.
+            // A request made while a search is running, or before the socket thread has started
+            // the search thread, is silently ignored rather than queued.
             if ((findCmd != null) && (startFindCmd != null) && (findCmdRunning == false))
             {
                 // The cast truncates fractions of a millisecond and overflows for spans longer
