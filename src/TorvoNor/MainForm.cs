@@ -32,8 +32,8 @@ namespace TorvoNor
         }
 
         /// <summary>
-        /// Runs on the search thread, and the list is cleared when it returns: each device is
-        /// wrapped at once and the new list goes to the UI thread.
+        /// Runs on the search thread: each device is wrapped and the new list goes to the UI
+        /// thread.
         /// </summary>
         private void albevoDiscover_OnEndFindProcess(object sender, List<AlbevoDiscoverData> bouyerdiscoverdatas)
         {

@@ -43,7 +43,7 @@ namespace libbouyerdiscover.Tests
 
         /// <summary>
         /// Find is ignored until the search thread is up, so it is asked again until a search
-        /// ends; returns a copy of the list, which the library clears after the handler.
+        /// ends; returns the list the handler was given, kept after it returned.
         /// </summary>
         public static List<AlbevoDiscoverData> FindAll(AlbevoDiscover discover)
         {
@@ -51,7 +51,7 @@ namespace libbouyerdiscover.Tests
             ManualResetEvent done = new ManualResetEvent(false);
             AlbevoDiscover.EndFindProcessData handler = (sender, list) =>
             {
-                found = new List<AlbevoDiscoverData>(list);
+                found = list;
                 done.Set();
             };
             discover.OnEndFindProcess += handler;

@@ -351,12 +351,11 @@ namespace libbouyerdiscover.net
                         }
 
                         // The handler runs on the search thread, not the caller's thread; a
-                        // Windows Forms handler has to marshal to the UI thread itself. The list
-                        // is cleared right after it returns, so a handler that keeps the list gets
-                        // it empty.
+                        // Windows Forms handler has to marshal to the UI thread itself. It gets a
+                        // copy, so a handler may keep the list after this one is cleared.
                         if (OnEndFindProcess != null)
                         {
-                            OnEndFindProcess(this, retAlbevoDiscoverData);
+                            OnEndFindProcess(this, new List<AlbevoDiscoverData>(retAlbevoDiscoverData));
                         }
 
                         retAlbevoDiscoverData.Clear();
