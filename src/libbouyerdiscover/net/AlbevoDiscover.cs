@@ -15,18 +15,18 @@ namespace libbouyerdiscover.net
 
     public class PhysicalAddressUtil
     {
-        public static string Format(PhysicalAddress physicaladdressutil)
+        public static string Format(PhysicalAddress physicaladdress)
         {
-            string retVal = Format(physicaladdressutil, ":");
+            string retVal = Format(physicaladdress, ":");
             return retVal;
         }
 
-        public static string Format(PhysicalAddress physicaladdressutil, string separator)
+        public static string Format(PhysicalAddress physicaladdress, string separator)
         {
             string retVal = "";
-            if ((physicaladdressutil != null) && (separator != null))
+            if ((physicaladdress != null) && (separator != null))
             {
-                byte[] bytes = physicaladdressutil.GetAddressBytes();
+                byte[] bytes = physicaladdress.GetAddressBytes();
                 // Needs at least six bytes; a shorter address gives an empty string. Only the
                 // first six bytes are printed, e.g. 00:1A:2B:3C:4D:5E.
                 if (bytes.Length > 5)
