@@ -49,8 +49,8 @@ namespace AlbevoDeviceStandIn
             while (true)
             {
                 EndPoint sender = new IPEndPoint(IPAddress.Any, 0);
-                int lengh = udpSocket.ReceiveFrom(bufferReceive, ref sender);
-                string request = Encoding.UTF8.GetString(bufferReceive, 0, lengh);
+                int length = udpSocket.ReceiveFrom(bufferReceive, ref sender);
+                string request = Encoding.UTF8.GetString(bufferReceive, 0, length);
 
                 if (request == BOUYERDISCOVERY_MAGIC_STRING)
                 {

@@ -88,8 +88,8 @@ namespace libbouyerdiscover.net
 
                 if (results != null)
                 {
-                    int lenght = results.Length;
-                    if (lenght > 2)
+                    int length = results.Length;
+                    if (length > 2)
                     {
                         AlbevoDiscoverData newdiscoverdata = new AlbevoDiscoverData();
                         IPAddress addr_val;
@@ -115,7 +115,7 @@ namespace libbouyerdiscover.net
                                 newdiscoverdata.signalisation_available = AlbevoDiscoverSignalisationAvailable.NOT_AVAILABLE;
                                 retVal = newdiscoverdata;
 
-                                if (lenght > 5)
+                                if (length > 5)
                                 {
                                     newdiscoverdata.version = AlbevoDiscoverVersion.VERSION_2;
                                     newdiscoverdata.user_id = results[3];
@@ -246,9 +246,9 @@ namespace libbouyerdiscover.net
                     {
                         if ((unicastIPAddressInformation.Address != null) && (unicastIPAddressInformation.IPv4Mask != null) && (unicastIPAddressInformation.Address.AddressFamily == AddressFamily.InterNetwork))
                         {
-                            int ipAdress = BitConverter.ToInt32(unicastIPAddressInformation.Address.GetAddressBytes(), 0);
+                            int ipAddress = BitConverter.ToInt32(unicastIPAddressInformation.Address.GetAddressBytes(), 0);
                             int ipMaskV4 = BitConverter.ToInt32(unicastIPAddressInformation.IPv4Mask.GetAddressBytes(), 0);
-                            int broadCastIpAddress = ipAdress | ~ipMaskV4;
+                            int broadCastIpAddress = ipAddress | ~ipMaskV4;
 
                             IPAddress broadcastadd = new IPAddress(BitConverter.GetBytes(broadCastIpAddress));
                             retval.Add(new IPEndPoint(broadcastadd, BOUYERDISCOVERY_PORT));
@@ -412,7 +412,7 @@ namespace libbouyerdiscover.net
                 if (bindOK)
                 {
                     byte[] bufferReceive = new byte[RECEIVE_BUFFER_SIZE];
-                    int lengh = -1;
+                    int length = -1;
 
                     multicast = new IPEndPoint(IPAddress.Parse(BOUYERDISCOVERY_MULTICAST_ADD), BOUYERDISCOVERY_PORT);
 
@@ -425,7 +425,7 @@ namespace libbouyerdiscover.net
                     {
                         try
                         {
-                            lengh = udpSocket.Receive(bufferReceive);
+                            length = udpSocket.Receive(bufferReceive);
                         }
                         catch
                         {
@@ -435,7 +435,7 @@ namespace libbouyerdiscover.net
                         // Replies are kept only while a search is running; datagrams that come
                         // outside that window, including this host's own multicast and broadcast
                         // echoes, are dropped here or later by Parse.
-                        if ((stop_request == false) && (lengh > 0) && (findCmdRunning == true))
+                        if ((stop_request == false) && (length > 0) && (findCmdRunning == true))
                         {
                             lock (mutexCollect_request)
                             {
@@ -444,7 +444,7 @@ namespace libbouyerdiscover.net
                                     // The set holds the raw reply text, so a device heard on
                                     // several interfaces or by both broadcast and multicast is
                                     // kept once, as long as its replies are byte-identical.
-                                    collect_request.Add(ALBEVO_DISCOVER_ENCODING.GetString(bufferReceive, 0, lengh));
+                                    collect_request.Add(ALBEVO_DISCOVER_ENCODING.GetString(bufferReceive, 0, length));
                                 }
                             }
                         }
