@@ -17,8 +17,7 @@ namespace libbouyerdiscover.net
     {
         public static string Format(PhysicalAddress physicaladdress)
         {
-            string retVal = Format(physicaladdress, ":");
-            return retVal;
+            return Format(physicaladdress, ":");
         }
 
         public static string Format(PhysicalAddress physicaladdress, string separator)
@@ -58,20 +57,19 @@ namespace libbouyerdiscover.net
 
         public override string ToString()
         {
-            string retVal = string.Format("[product_type]     : {0}\n" +
-                                          "[ipaddress]        : {1}\n" +
-                                          "[mac]              : {2}\n" +
-                                          "[discover version] : {3}\n" +
-                                          "[user_id]          : {4}\n" +
-                                          "[url_ihm]          : {5}\n" +
-                                          "[signal available] : {6}\n", (product_type == null) ? "" : product_type,
-                                                                        (ipaddress == null) ? "" : ipaddress.ToString(),
-                                                                        (mac == null) ? "" : PhysicalAddressUtil.Format(mac),
-                                                                        version,
-                                                                        (user_id == null) ? "" : user_id,
-                                                                        (url_ihm == null) ? "" : url_ihm.ToString(),
-                                                                        signalisation_available);
-            return retVal;
+            return string.Format("[product_type]     : {0}\n" +
+                                 "[ipaddress]        : {1}\n" +
+                                 "[mac]              : {2}\n" +
+                                 "[discover version] : {3}\n" +
+                                 "[user_id]          : {4}\n" +
+                                 "[url_ihm]          : {5}\n" +
+                                 "[signal available] : {6}\n", (product_type == null) ? "" : product_type,
+                                                               (ipaddress == null) ? "" : ipaddress.ToString(),
+                                                               (mac == null) ? "" : PhysicalAddressUtil.Format(mac),
+                                                               version,
+                                                               (user_id == null) ? "" : user_id,
+                                                               (url_ihm == null) ? "" : url_ihm.ToString(),
+                                                               signalisation_available);
         }
 
         /// <summary>
